@@ -232,6 +232,13 @@ namespace OpenGL
 		[DllImport(GDI32)]
 		public static extern uint SetPixelFormat(int hDC, int iPixelFormat, ref PIXELFORMATDESCRIPTOR ppfd);
 		
+		// USER32 functions
+		[DllImport(USER32)]
+		public static extern int GetDC(int hWnd);
+		
+		[DllImport(USER32)]
+		public static extern int ReleaseDC(int hWnd, int hDC);
+		
 		// OpenGL Utility subroutines
 		static double fovy = 1.25f;
 		/// <summary>
