@@ -60,6 +60,11 @@ namespace MagicBox.Tests
             }
         }
 
+        static Color Face(Image image)
+        {
+            return ((Bitmap)image).GetPixel(0, 0);
+        }
+
         static readonly Color Clear = Color.FromArgb(0, 0, 64);
 
         [Fact]
@@ -89,15 +94,15 @@ namespace MagicBox.Tests
         public void PauseStopsTheSpinAndSwitchesTheLed()
         {
             PictureBox led = (PictureBox)form.Controls.Find("LED", true).Single();
-            Color on = ((Bitmap)led.Image).GetPixel(0, 0);
+            Color on = Face(led.Image);
             Click("BTN_Pause");
             double longitude = image.Longitude;
             Settle();
             Assert.Equal(longitude, image.Longitude);
-            Assert.NotEqual(on, ((Bitmap)led.Image).GetPixel(0, 0));
+            Assert.NotEqual(on, Face(led.Image));
             Click("BTN_Pause");
             Assert.NotEqual(longitude, image.Longitude);
-            Assert.Equal(on, ((Bitmap)led.Image).GetPixel(0, 0));
+            Assert.Equal(on, Face(led.Image));
         }
 
         [Fact]
@@ -118,11 +123,11 @@ namespace MagicBox.Tests
         {
             Rectangle normal = form.Bounds;
             Button button = Click("BTN_Maximize");
-            Color restore = ((Bitmap)button.Image).GetPixel(0, 0);
+            Color restore = Face(button.Image);
             Assert.Equal(Screen.FromControl(form).WorkingArea, form.Bounds);
             Click("BTN_Maximize");
             Assert.Equal(normal, form.Bounds);
-            Assert.NotEqual(restore, ((Bitmap)button.Image).GetPixel(0, 0));
+            Assert.NotEqual(restore, Face(button.Image));
         }
 
         [Fact]
