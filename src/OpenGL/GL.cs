@@ -59,10 +59,9 @@ namespace OpenGL
 		public const uint PFD_MAIN_PLANE        = 0;
 		public const uint PFD_OVERLAY_PLANE     = 1;
 		/// <summary>
-		/// The byte cast keeps the value at 255, matching the signed -1 layer type stored in one
-		/// byte.
+		/// 255, the signed -1 layer type stored in one byte.
 		/// </summary>
-		public const uint PFD_UNDERLAY_PLANE    = (byte)0xFF;
+		public const uint PFD_UNDERLAY_PLANE    = 0xFF;
 		public const uint PFD_DOUBLEBUFFER          = 0x00000001;
 		public const uint PFD_STEREO                = 0x00000002;
 		public const uint PFD_DRAW_TO_WINDOW        = 0x00000004;
@@ -240,7 +239,7 @@ namespace OpenGL
 		public static extern int ReleaseDC(int hWnd, int hDC);
 		
 		// OpenGL Utility subroutines
-		static double fovy = 1.25f;
+		static double fovy = 1.25;
 		/// <summary>
 		/// Default is 1.25, and nothing shown reads this value.
 		/// </summary>
