@@ -270,19 +270,16 @@ namespace OpenGL
 		/// </summary>
 		public static void SetGLPerspective(double fovy, double aspect, double zNear, double zFar)
 		{
-			double fW;
-			double fH;
-			
 			// Example: fovy 90, zNear 1 gives tan(45°) = 1, so the near plane spans -1..1
 			// vertically; with aspect 1.5 it spans -1.5..1.5 horizontally.
-			double fEdgeH = zNear * Math.Tan( fovy / 360.0 * Math.PI);			
+			double top = zNear * Math.Tan( fovy / 360.0 * Math.PI);			
 			
 			// Bottom and left are the negatives of top and right, which keeps the view centred.
-			fH = -fEdgeH;
-			fW = fH * aspect;
-			double fEdgeW = fEdgeH * aspect;
+			double bottom = -top;
+			double left = bottom * aspect;
+			double right = top * aspect;
 			// zNear must be positive and less than zFar, or the projection is invalid.
-			glFrustum(fW, fEdgeW,fH, fEdgeH, zNear, zFar);
+			glFrustum(left, right,bottom, top, zNear, zFar);
 		}
 		
 		/// <summary>
