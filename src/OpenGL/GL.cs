@@ -115,7 +115,7 @@ namespace OpenGL
 		public static extern void glClearDepth(double depth);
 		
 		[DllImport(OPENGL)]
-		public static extern void glBindTexture(int ntarget, int texture);
+		public static extern void glBindTexture(int target, int texture);
 		
 		[DllImport(OPENGL)]
 		public static extern void glClearColor(float red, float green, float blue, float alpha);
@@ -131,7 +131,7 @@ namespace OpenGL
 		public static extern void glBlendFunc(uint sfactor, uint dfactor);
 		
 		[DllImport(OPENGL)]
-		public static extern void glHint(uint ntarget, uint mode);
+		public static extern void glHint(uint target, uint mode);
 		
 		/// <summary>
 		/// Binding a context requires a device context whose pixel format was already set by
@@ -288,27 +288,27 @@ namespace OpenGL
 		/// </summary>
 		public static bool SetupPixelFormat(int useDC)
 		{
-			PIXELFORMATDESCRIPTOR PixelFormat = new PIXELFORMATDESCRIPTOR();
+			PIXELFORMATDESCRIPTOR pixelFormat = new PIXELFORMATDESCRIPTOR();
 			bool retVal = true;
 			
 			// 40 is the marshalled byte size of PIXELFORMATDESCRIPTOR and must match the struct
 			// below.
-			PixelFormat.nSize = 40;
-			PixelFormat.nVersion = 1;
-			PixelFormat.dwFlags = PFD_DRAW_TO_WINDOW | PFD_SUPPORT_OPENGL | PFD_DOUBLEBUFFER;
-			PixelFormat.dwLayerMask = PFD_MAIN_PLANE;
-			PixelFormat.iPixelType = (byte)PFD_TYPE_RGBA;
+			pixelFormat.nSize = 40;
+			pixelFormat.nVersion = 1;
+			pixelFormat.dwFlags = PFD_DRAW_TO_WINDOW | PFD_SUPPORT_OPENGL | PFD_DOUBLEBUFFER;
+			pixelFormat.dwLayerMask = PFD_MAIN_PLANE;
+			pixelFormat.iPixelType = (byte)PFD_TYPE_RGBA;
 			// These are requests only; ChoosePixelFormat returns the nearest format it supports,
 			// which may differ.
-			PixelFormat.cColorBits = 24;
-			PixelFormat.cDepthBits = 16;
+			pixelFormat.cColorBits = 24;
+			pixelFormat.cDepthBits = 16;
 			
-			int format = GL.ChoosePixelFormat(useDC, ref PixelFormat);
+			int format = GL.ChoosePixelFormat(useDC, ref pixelFormat);
 			if(format == 0)
 			{
 				retVal = false;
 			}
-			else if(GL.SetPixelFormat(useDC, format, ref PixelFormat) == 0)
+			else if(GL.SetPixelFormat(useDC, format, ref pixelFormat) == 0)
 			{
 				retVal = false;
 			}
